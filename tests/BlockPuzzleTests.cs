@@ -35,6 +35,14 @@ public class BlockPuzzleTests
             "######");
         Assert.Equal(new BlockPuzzle.Move(2, 1, 1, 0, true),
             BlockPuzzle.FirstMove(grid, IsBlock, IsSolid, (4, 2), [(1, 1)]));
+
+        // A tile that is neither stops the pulled block, but not the hero stepping back.
+        grid[3, 1] = 3;
+        Assert.Null(BlockPuzzle.FirstMove(grid, IsBlock, IsSolid, (4, 2), [(1, 1)]));
+        grid[3, 1] = 0xFFFF;
+        grid[4, 1] = 3;
+        Assert.Equal(new BlockPuzzle.Move(2, 1, 1, 0, true),
+            BlockPuzzle.FirstMove(grid, IsBlock, IsSolid, (4, 2), [(1, 1)]));
     }
 
     [Theory]
