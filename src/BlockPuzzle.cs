@@ -35,10 +35,9 @@ public static class BlockPuzzle
                 else if (isSolid(id)) walls[x, y] = true;
             }
 
-        var start = (blocks: blocks.ToHashSet(), hero);
         var seen = new HashSet<string>();
         var queue = new Queue<(HashSet<(int, int)> blocks, (int x, int y) hero, Move? first)>();
-        queue.Enqueue((start.blocks, start.hero, null));
+        queue.Enqueue((blocks.ToHashSet(), hero, null));
         bool InBounds(int x, int y) => x >= 0 && y >= 0 && x < w && y < h;
         // A block may slide only onto a cell that was empty in the grid, or that held a block
         // originally and is now vacant. Other non-solid tiles stop blocks even though the hero
@@ -77,8 +76,7 @@ public static class BlockPuzzle
 
             // Hero positions inside one connected region share a key, because the smallest
             // reachable cell names the region. This stops plain walking from multiplying states.
-            var memo = BlockPuzzle.Key(bs, reach);
-            if (!seen.Add(memo)) continue;
+            if (!seen.Add(Key(bs, reach))) continue;
 
             // Enumerate all possible slides: player stands behind a block and pushes,
             // or stands in front of it (pull) so the block follows one tile.
