@@ -85,15 +85,15 @@ public static class BlockPuzzle
                 {
                     // Push: hero at (bx-dx, by-dy); target lane must be passable
                     if (reach.Contains((bx - dx, by - dy)) && Passable(bx + dx, by + dy, bs))
-                        TryPush(bs, (bx, by), (bx + dx, by + dy), (bx, by), new Move(bx, by, dx, dy, false));
+                        EnqueueSlide(bs, (bx, by), (bx + dx, by + dy), (bx, by), new Move(bx, by, dx, dy, false));
                     // Pull: the hero stands on the cell ahead and steps one further. E.g. with a
                     // block at (3,1) and dx=1, the hero must reach (4,1) and (5,1), and (4,1) must
                     // be passable; the block lands on (4,1) and the hero on (5,1).
                     if (reach.Contains((bx + dx, by + dy)) && Passable(bx + dx, by + dy, bs) && reach.Contains((bx + 2 * dx, by + 2 * dy)))
-                        TryPush(bs, (bx, by), (bx + dx, by + dy), (bx + 2 * dx, by + 2 * dy), new Move(bx, by, dx, dy, true));
+                        EnqueueSlide(bs, (bx, by), (bx + dx, by + dy), (bx + 2 * dx, by + 2 * dy), new Move(bx, by, dx, dy, true));
                 }
 
-            void TryPush(HashSet<(int, int)> from, (int, int) block, (int, int) to, (int, int) heroAfter, Move m)
+            void EnqueueSlide(HashSet<(int, int)> from, (int, int) block, (int, int) to, (int, int) heroAfter, Move m)
             {
                 // The parent set is still being enumerated, so each queued state gets its own
                 // copy.
